@@ -19,4 +19,20 @@ internal static class FallGuard
     private static float _orig = -1f;
     private static nint _fp;
 
+    /// <summary>
+    /// Each frame: while Active the player's fall damage is held at 0, with the game's own value kept once in
+    /// _orig; when no holder is left it goes back. A new player object starts over.
+    /// </summary>
+    internal static void Tick()
+    {
+        var fp = LocalPlayer.FpCharacter;
+        if (fp == null) return;
+        if (fp.Pointer != _fp) { _fp = fp.Pointer; _orig = -1f; }
+        if (Active)
+        {
+            if (_orig < 0f) _orig = fp._fallDamageMultiplier;
+            fp._fallDamageMultiplier = 0f;
+        }
+        else if (_orig >= 0f) { fp._fallDamageMultiplier = _orig; _orig = -1f; }
+    }
 }
