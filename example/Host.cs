@@ -42,7 +42,7 @@ public static class Host
         switch (parts[0])
         {
             case "load": SaveGameManager.Load(int.Parse(arg), SaveGameType.SinglePlayer); StandIn.Frame(); break;
-            case "title": Sons.Scene.ToTitle(); StandIn.Frame(); break;
+            case "title": GameStandIn.Scene.ToTitle(); StandIn.Frame(); break;
             case "key": StandIn.Press(Enum.Parse<KeyCode>(arg, true)); StandIn.Frame(); break;
             case "hold": StandIn.Hold(Enum.Parse<KeyCode>(a[0], true), F(a[1])); break;
             case "click": if (!StandIn.Click(arg)) return $"nothing drawn as '{arg}'"; break;
@@ -51,7 +51,7 @@ public static class Host
             case "type": StandIn.Type(arg); StandIn.Frame(); break;
             case "wait": StandIn.Run(F(arg)); break;
             case "screen": return Screen();
-            case "state": return Sons.Scene.Describe();
+            case "state": return GameStandIn.Scene.Describe();
             default: return "unknown command: " + parts[0];
         }
         return "";
