@@ -18,7 +18,8 @@ public class FirstPersonCharacter : MonoBehaviour
     // Downward speed in the last frame spent in the air.
     private float _airSpeed;
 
-    private void FixedUpdate()
+    // Checked after the physics step of the frame, so the landing counts in the frame it happens.
+    private void LateUpdate()
     {
         if (_rigidbody == null) return;
         bool g = Grounded;

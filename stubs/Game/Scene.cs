@@ -45,6 +45,8 @@ public static class Scene
     public static void Layout()
     {
         ToTitle();
+        Cursor.visible = false;
+        Cursor.lockState = CursorLockMode.Locked;
         ItemDatabaseManager.Load();
         TimeOfDayHolder.SetDirect(1, 10, 0, 0, 0, true, -1f, null, false);
         DebugConsole.Weather = "Sunny";
@@ -113,6 +115,9 @@ public static class Scene
         CharacterManager.Instance = null;
         Endnight.Types.SingletonBehaviour<StructureCraftingSystem>._instance = null;
         ItemDatabaseManager.Unload();
+        // The title screen shows the mouse; a world hides and locks it.
+        Cursor.visible = true;
+        Cursor.lockState = CursorLockMode.None;
     }
 
     private static void BuildPlayer()
