@@ -43,16 +43,8 @@ internal static class Aim
         add(new Cheat("aim", "Lights & Aim", "AIM LINE", "Aim line", true));
     }
 
-    private static List<string> ForList() => For.Value.Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
-    internal static bool WeaponOn(int i) => ForList().Contains(WeaponNames[i]);
-
-    internal static void SetWeapon(int i, bool on)
-    {
-        var l = ForList();
-        l.Remove(WeaponNames[i]);
-        if (on) l.Add(WeaponNames[i]);
-        For.Value = string.Join(",", WeaponNames.Where(l.Contains));
-    }
+    internal static bool WeaponOn(int i) => Settings.Names(For).Contains(WeaponNames[i]);
+    internal static void SetWeapon(int i, bool on) => Settings.PutName(For, WeaponNames, WeaponNames[i], on);
 
     /// <summary>Hooks the game's aiming so the line knows since when the player aims.</summary>
     internal static void Patch(Harmony h)

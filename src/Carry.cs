@@ -33,16 +33,8 @@ internal static class Carry
         add(new Cheat("carry", "Inventory", "CARRY MORE", "Carry more", true));
     }
 
-    private static List<string> CatList() => Cats.Value.Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
-    internal static bool CatOn(int i) => CatList().Contains(CatNames[i]);
-
-    internal static void SetCat(int i, bool on)
-    {
-        var l = CatList();
-        l.Remove(CatNames[i]);
-        if (on) l.Add(CatNames[i]);
-        Cats.Value = string.Join(",", CatNames.Where(l.Contains));
-    }
+    internal static bool CatOn(int i) => Settings.Names(Cats).Contains(CatNames[i]);
+    internal static void SetCat(int i, bool on) => Settings.PutName(Cats, CatNames, CatNames[i], on);
 
     internal static int NormalMax(int id)
     {
@@ -93,7 +85,7 @@ internal static class Carry
         string key = $"{on}|{Mult.Value}|{Cats.Value}|{PerItem.Value}|{db.Count}";
         if (key == _applied && ReferenceEquals(db, _appliedTo)) return;
         _applied = key; _appliedTo = db;
-        var cats = CatList();
+        var cats = Settings.Names(Cats);
         var per = PerItemMap();
         int mult = Mults[Math.Clamp(Mult.Value, 0, Mults.Length - 1)];
         foreach (var d in db)

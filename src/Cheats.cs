@@ -34,15 +34,12 @@ internal static class Cheats
         if (c.On == on) return;
         c.On = on;
         // The saved list only gains or loses this id, so ids waiting to be restored stay in it.
-        var ids = Saved();
+        var ids = Settings.Names(Settings.SavedCheats);
         ids.Remove(c.Id);
         if (on) ids.Add(c.Id);
         Settings.SavedCheats.Value = string.Join(",", ids);
         c.OnChange?.Invoke(on);
     }
-
-    private static List<string> Saved() =>
-        Settings.SavedCheats.Value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
 
     internal static void TickAll()
     {
@@ -53,7 +50,7 @@ internal static class Cheats
     /// <summary>Switches the saved ids back on; ids no cheat has any more are passed over.</summary>
     internal static void RestoreSaved()
     {
-        foreach (var id in Saved())
+        foreach (var id in Settings.Names(Settings.SavedCheats))
             if (Get(id) is Cheat c) Set(c, true);
     }
 

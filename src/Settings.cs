@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using BepInEx.Configuration;
 using UnityEngine;
 
@@ -30,5 +33,18 @@ internal static class Settings
         SavedCheats = c.Bind("Cheats", "On", "", "Cheats that were on.");
         Spots = c.Bind("Teleport", "Spots", "", "Saved spots: name;x;y;z|...");
         Favourites = c.Bind("Items", "Favourites", "", "Favourite item ids, comma-separated.");
+    }
+
+    /// <summary>The names in a comma-separated setting.</summary>
+    internal static List<string> Names(ConfigEntry<string> e) =>
+        e.Value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
+
+    /// <summary>Adds or removes one name, keeping the names in the order of all: "Food,Ammo" with Crafting on is "Food,Crafting,Ammo".</summary>
+    internal static void PutName(ConfigEntry<string> e, string[] all, string name, bool on)
+    {
+        var l = Names(e);
+        l.Remove(name);
+        if (on) l.Add(name);
+        e.Value = string.Join(",", all.Where(l.Contains));
     }
 }
