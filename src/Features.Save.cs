@@ -120,8 +120,8 @@ namespace NebulaMenu
         /// <summary>Called from the main loop: hotkey + autosave.</summary>
         internal static void Update(bool inWorld)
         {
-            // Leaving the world resets the load hook and the timers for the next world.
-            if (!inWorld) { _worldSince = -1f; _loadedHooks = false; return; }
+            // Leaving the world resets the load hook, the timers and the save name for the next world.
+            if (!inWorld) { _worldSince = -1f; _loadedHooks = false; LastName = null; return; }
             float now = Time.realtimeSinceStartup;
             // Autosave and reminder time are counted from entering the world, not from the last
             // session.

@@ -84,7 +84,7 @@ internal static class Vehicles
         else { KnightPreset.Value = p; KnightSpeed.Value = a[0]; KnightAccel.Value = a[1]; KnightJump.Value = a[3]; }
     }
 
-    internal static void Reset() { _lastHp = -1f; SpeedKmh = -1f; }
+    internal static void Reset() { _lastHp = -1f; SpeedKmh = -1f; _carts = null; }
 
     // Pick up the placed glider / Knight V you're looking at (or standing next to).
     private static GameObject NearestPickup(float within, out int id)
