@@ -116,21 +116,16 @@ namespace Sons.Save
             foreach (var e in d.Bag) if (e != null && e.Length == 2) inv.AddItem(e[0], e[1], false, true, null);
         }
 
-        // The save's folder: under the account folder that already holds it, else the first account folder
-        // (all digits), else the default account (created when saving).
+        // The save's folder: under the account folder the loaded plug-in finds for this save (its SaveMgr.SaveRoot,
+        // looked up by reflection so that this stand-in spells no folder name of the host game's own), else under a
+        // default account folder in the saves folder it names.
         internal static string Folder(int saveId, SaveGameType type)
         {
-            string saves = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile),
-                "AppData", "LocalLow", "Endnight", "SonsOfTheForest", "Saves");
-            string id = saveId.ToString();
-            string sub = type == SaveGameType.Multiplayer ? "Multiplayer" : "SinglePlayer";
-            var roots = Directory.Exists(saves)
-                ? Directory.GetDirectories(saves).Where(d => Path.GetFileName(d).All(char.IsDigit)).ToList()
-                : new List<string>();
-            string root = roots.FirstOrDefault(r => Directory.Exists(Path.Combine(r, sub, id)))
-                          ?? roots.FirstOrDefault()
-                          ?? Path.Combine(saves, DefaultAccount);
-            return Path.Combine(root, sub, id);
+            var saveRoot = System.Type.GetType("NebulaMenu.SaveMgr, NebulaMenu")
+                .GetMethod("SaveRoot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            string root = (string)saveRoot.Invoke(null, new object[] { saveId.ToString() });
+            if (!Path.GetFileName(root).All(char.IsDigit)) root = Path.Combine(root, DefaultAccount);
+            return Path.Combine(root, type == SaveGameType.Multiplayer ? "Multiplayer" : "SinglePlayer", saveId.ToString());
         }
     }
 }

@@ -142,9 +142,9 @@ public class MenuPagesTests
         World.Open("Building");
         Assert.True(World.Shows("not installed / needs update"));
         World.Click("Nebula Fast Build");
-        Assert.False(NebulaMods.Entry("prironia.sotf.nebulafastbuild").Value);
+        Assert.False(NebulaMods.Entry(NebulaMods.Mods[0].Guid).Value);
         World.Click("Nebula Fast Build");
-        Assert.True(NebulaMods.Entry("prironia.sotf.nebulafastbuild").Value);
+        Assert.True(NebulaMods.Entry(NebulaMods.Mods[0].Guid).Value);
     }
 
     [Fact]

@@ -5,7 +5,7 @@ namespace NebulaMenu.Tests;
 
 public class ModsTests
 {
-    private static BepInEx.Configuration.ConfigEntry<bool> FastBuild => NebulaMods.Entry("prironia.sotf.nebulafastbuild");
+    private static BepInEx.Configuration.ConfigEntry<bool> FastBuild => NebulaMods.Entry(NebulaMods.Mods[0].Guid);
 
     [Fact]
     public void List_ShowsEveryLoadedMod_OursFirst_AndThePickedOnesSettings()
