@@ -39,8 +39,6 @@ public static class Scene
 {
     private static readonly List<Object> _owned = new();
 
-    public static bool Loaded => LocalPlayer.IsInWorld;
-
     // Lays out the world (what SaveGameManager.Load does first); a world already there goes away first.
     public static void Layout()
     {

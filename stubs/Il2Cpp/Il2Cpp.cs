@@ -23,18 +23,8 @@ namespace Il2CppInterop.Runtime.Injection
 {
     public static class ClassInjector
     {
-        private static readonly System.Collections.Generic.HashSet<Type> Registered = new();
-
-        // Records the type; the stand-in needs nothing more to create it.
-        public static void RegisterTypeInIl2Cpp<T>() where T : class
-        {
-            lock (Registered) Registered.Add(typeof(T));
-        }
-
-        public static bool IsTypeRegisteredInIl2Cpp<T>() where T : class
-        {
-            lock (Registered) return Registered.Contains(typeof(T));
-        }
+        // The real one makes the type known to the IL2CPP runtime; the stand-in creates managed types directly.
+        public static void RegisterTypeInIl2Cpp<T>() where T : class { }
     }
 }
 

@@ -30,9 +30,7 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static bool GetKey(KeyCode key) => Held.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         // Screen pixels with the origin at the bottom left.
         public static Vector3 mousePosition => new Vector3(StandIn.Mouse.x, Screen.height - StandIn.Mouse.y, 0f);
     }
@@ -106,8 +104,6 @@ namespace UnityEngine
             Object.Live.OfType<Camera>().FirstOrDefault(c => !c._dead && c.isActiveAndEnabled && c.gameObject.name == "MainCamera");
 
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public RenderTexture targetTexture { get; set; }
 
         // Perspective with fieldOfView as the vertical angle; x, y in pixels from the bottom left, z the depth along
@@ -149,15 +145,6 @@ namespace UnityEngine
         {
             if (colors == null || colors.Length < _pixels.Length) throw new ArgumentException("Array size must be at least width*height");
             Array.Copy(colors, _pixels, _pixels.Length);
-        }
-
-        // Outside the texture, Clamp takes the edge pixel and Repeat wraps around.
-        public Color GetPixel(int x, int y)
-        {
-            if (width == 0 || height == 0) return Color.clear;
-            if (wrapMode == TextureWrapMode.Clamp) { x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1); }
-            else { x = ((x % width) + width) % width; y = ((y % height) + height) % height; }
-            return _pixels[y * width + x];
         }
 
         // Uploads to the graphics card in Unity; the stand-in has no card, the pixels above are the texture.
