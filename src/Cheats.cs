@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sons.Crafting.Structures;
-using UnityEngine;
 
 namespace NebulaMenu;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sons.Items.Core;
 using TheForest.Utils;
-using UnityEngine;
 using Xunit;
 
 namespace NebulaMenu.Tests;
