@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sons.Crafting.Structures;
+using TheForest.Items.Special;
 
 namespace NebulaMenu;
 
@@ -21,7 +22,7 @@ internal static class Cheats
         All.Add(new Cheat("espanimal", "Player", "SEE THROUGH WALLS", "Show animals"));
         All.Add(new Cheat("instant", "Building", "BUILD", "Instant build") { Tick = FinishStructures });
         All.Add(new Cheat("logs", "Building", "BUILD", "Endless logs and planks") { Tick = () => Refill(false) });
-        All.Add(new Cheat("stones", "Building", "BUILD", "Endless stones") { Tick = () => Refill(true) });
+        All.Add(new Cheat("stones", "Building", "BUILD", "Endless stones") { Tick = () => Refill(true), OnChange = _ => _stoneHand = null });
         Features.RegisterCheats(All.Add);
     }
 
@@ -61,6 +62,7 @@ internal static class Cheats
     internal static void AllOff()
     {
         foreach (var c in All) Set(c, false);
+        Speed.Set(1f);
     }
 
     private static void FinishStructures()
@@ -69,11 +71,19 @@ internal static class Cheats
             if (s != null && !s.IsComplete) s.ForceComplete();
     }
 
-    /// <summary>Keeps a held log or plank (or a held stone) from running out: the hand is filled to HandMax.</summary>
+    private static HeldOnlyItemController _stoneHand;
+
+    /// <summary>
+    /// Keeps a held log or plank (or a held stone) from running out: the hand is filled to HandMax. A stone's hand is
+    /// full at one, so a stone that leaves the hand is lifted back into it through the game's lift.
+    /// </summary>
     private static void Refill(bool stones)
     {
         var c = Logs.Ctrl();
-        if (c == null || c._heldCount <= 0 || !Logs.IsLogItem(c._heldItemId) || (c._heldItemId == 640) != stones) return;
+        if (c == null) return;
+        if (stones && c._heldCount <= 0 && _stoneHand == c) c.Lift(640, null);
+        if (stones) _stoneHand = c._heldCount > 0 && c._heldItemId == 640 ? c : null;
+        if (c._heldCount <= 0 || !Logs.IsLogItem(c._heldItemId) || (c._heldItemId == 640) != stones) return;
         if (c._heldCount < Logs.HandMax(c._heldItemId)) c._heldCount = Logs.HandMax(c._heldItemId);
     }
 }

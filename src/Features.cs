@@ -88,6 +88,7 @@ internal static class Features
         // Worked out once per frame, so every feature sees the same answer.
         bool keysFree = KeysFree(menuOpen);
         Safe("Fly", () => Fly.Update(keysFree));
+        Safe("Speed", Speed.Update);
         // The guard ticks before Vehicles sets "drive" later in the frame, so that change takes
         // effect on the next tick.
         Safe("Fall guard", () => { Fly.ReleaseCheck(); FallGuard.Set("nofall", Cheats.Get("nofall").On); FallGuard.Tick(); });

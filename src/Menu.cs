@@ -153,6 +153,7 @@ namespace NebulaMenu
                 // Left the world (to the title screen). Cheats can only run in a world,
                 // so without this they would stay "on" and never run.
                 Cheats.ForgetAll();
+                _reapplyAt = -1f;
                 if (!Settings.Remember.Value) Settings.SavedCheats.Value = "";
                 if (_open) SetOpen(false);
             }
@@ -487,7 +488,8 @@ namespace NebulaMenu
             // this it would jump back to the game's clock for 0.25 s.
             float t = _timeSlider >= 0 ? _timeSlider : CurrentHours();
             int th = Mathf.FloorToInt(t) % 24;
-            int tm = Mathf.FloorToInt((t - Mathf.Floor(t)) * 60f);
+            // The clock's own minute is rounded back (07:02 is 7.0333… in float); a dragged value is floored as it is applied.
+            int tm = _timeSlider >= 0 ? Mathf.FloorToInt((t - Mathf.Floor(t)) * 60f) : Mathf.RoundToInt((t - Mathf.Floor(t)) * 60f);
             float nt = SliderRow(new Rect(c.x, y, c.width, 30), "Time of day", t, 0f, 23.99f, $"{th:00}:{tm:00}", true);
             // Each move restarts the 0.25 s wait. The time is only set once the slider has been
             // still for that long.

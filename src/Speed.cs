@@ -17,4 +17,11 @@ internal static class Speed
         if (fp.Pointer != _fp) { _fp = fp.Pointer; _own = fp._runSpeed; }
         fp._runSpeed = _own * Settings.RunSpeed.Value;
     }
+
+    /// <summary>Per frame in a world: a new player object gets the stored multiplier too.</summary>
+    internal static void Update()
+    {
+        var fp = LocalPlayer.FpCharacter;
+        if (fp != null && fp.Pointer != _fp) Set(Settings.RunSpeed.Value);
+    }
 }

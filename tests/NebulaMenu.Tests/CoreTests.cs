@@ -48,6 +48,45 @@ public class CoreTests
     }
 
     [Fact]
+    public void LeavingAWorldEarly_TheRestoreWaitsForTheNextWorld()
+    {
+        World.Load();
+        World.Run("title");
+        Settings.SavedCheats.Value = "fly";
+        World.Run("load 1");
+        World.Run("wait 2");
+        World.Run("title");
+        World.Run("wait 3");
+        Assert.False(World.Cheat("fly").On);
+        World.Run("load 2");
+        World.Run("wait 3.5");
+        Assert.False(World.Cheat("fly").On);
+        World.Run("wait 1");
+        Assert.True(World.Cheat("fly").On && Fly.Active);
+        Cheats.Set(World.Cheat("fly"), false);
+    }
+
+    [Fact]
+    public void RunSpeed_SliderSetsIt_ANewWorldsPlayerGetsIt_AndAllOffPutsItBack()
+    {
+        World.Load();
+        World.Open("Movement");
+        World.Slide("Run speed", 0.25f);
+        Assert.Equal(8.1f, LocalPlayer.FpCharacter._runSpeed, 3);
+        World.Run("key Insert");
+        World.Run("title");
+        World.Run("load 2");
+        World.Run("wait 0.1");
+        Assert.Equal(8.1f, LocalPlayer.FpCharacter._runSpeed, 3);
+        Assert.True(World.Shows("Speed 1.5×"));
+        World.Open("Settings");
+        World.Click("Turn all cheats off");
+        World.Run("key Insert");
+        Assert.Equal(5.4f, LocalPlayer.FpCharacter._runSpeed, 3);
+        Assert.False(World.Shows("NEBULA"));
+    }
+
+    [Fact]
     public void Cheats_SaveRestoreForgetAndAllOff()
     {
         World.Load();
@@ -133,7 +172,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void EndlessLogs_RefillsTheHeldLogButLeavesStones()
+    public void EndlessLogsAndStones_RefillTheirOwnKind_AndAStoneThatLeavesTheHandComesBack()
     {
         World.Load();
         var c = Logs.Ctrl();
@@ -142,6 +181,20 @@ public class CoreTests
         World.Run("wait 0.1");
         Assert.Equal(2, c._heldCount);
         c._heldItemId = 640; c._heldCount = 0;
+        World.Run("wait 0.1");
+        Assert.Equal(0, c._heldCount);
+        Cheats.Set(World.Cheat("stones"), true);
+        Cheats.Set(World.Cheat("logcarry"), true);
+        Assert.True(c.Lift(640, null));
+        World.Run("key L");
+        World.Run("wait 0.5");
+        Assert.Equal((640, 1), (c._heldItemId, c._heldCount));
+        Assert.Contains("Stone", World.Run("state").Split('\n').First(l => l.StartsWith("ground")));
+        LocalPlayer.Inventory.RemoveItem(640, 1, false, true, true, c.HeldItem, true);
+        World.Run("wait 0.1");
+        Assert.Equal((640, 1), (c._heldItemId, c._heldCount));
+        Cheats.Set(World.Cheat("stones"), false);
+        c.RemoveHeldItem(true, false);
         World.Run("wait 0.1");
         Assert.Equal(0, c._heldCount);
     }

@@ -61,6 +61,9 @@ public class MenuPagesTests
         var t = TimeOfDayHolder.GetTimeOfDay();
         Assert.Equal((11, 59), (t.Hours, t.Minutes));
         Assert.True(World.Shows("Time set to 11:59"));
+        TimeOfDayHolder.SetDirect(-1, 7, 2, 0, 0, true, -1f, null, false);
+        World.Run("wait 0.1");
+        Assert.True(World.Shows("07:02"));
     }
 
     [Fact]
