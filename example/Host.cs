@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using BepInEx;
 using BepInEx.Unity.IL2CPP;
 using Sons.Save;
+using TheForest.Utils;
 using UnityEngine;
 
 namespace Example;
@@ -41,10 +42,18 @@ public static class Host
         var a = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         switch (parts[0])
         {
-            case "load": SaveGameManager.Load(int.Parse(arg), SaveGameType.SinglePlayer); StandIn.Frame(); break;
+            case "load":
+                // The game goes through the title between worlds.
+                if (LocalPlayer.IsInWorld) Run("title");
+                SaveGameManager.Load(int.Parse(arg), SaveGameType.SinglePlayer); StandIn.Frame(); break;
             case "title": GameStandIn.Scene.ToTitle(); StandIn.Frame(); break;
-            case "key": StandIn.Press(Enum.Parse<KeyCode>(arg, true)); StandIn.Frame(); break;
-            case "hold": StandIn.Hold(Enum.Parse<KeyCode>(a[0], true), F(a[1])); break;
+            case "key": foreach (var k in Keys(arg)) StandIn.Press(k); StandIn.Frame(); break;
+            case "hold":
+                var held = Keys(a[0]);
+                foreach (var k in held) StandIn.KeyDownHeld(k);
+                StandIn.Run(F(a[1]));
+                foreach (var k in held) StandIn.KeyUpHeld(k);
+                break;
             case "click": if (!StandIn.Click(arg)) return $"nothing drawn as '{arg}'"; break;
             case "clickat": StandIn.ClickAt(new Vector2(F(a[0]), F(a[1]))); StandIn.Frame(); break;
             case "scroll": StandIn.Scroll(F(arg)); StandIn.Frame(); break;
@@ -56,6 +65,10 @@ public static class Host
         }
         return "";
     }
+
+    /// <summary>Keys joined with '+' (LeftAlt+Alpha2), Unity KeyCode names; the arrows also as Up, Down, Left, Right.</summary>
+    private static KeyCode[] Keys(string names) => names.Split('+')
+        .Select(n => Enum.TryParse<KeyCode>(n, true, out var k) ? k : Enum.Parse<KeyCode>(n + "Arrow", true)).ToArray();
 
     /// <summary>What the last frame drew, a line each: kind, text without rich-text tags, screen rect.</summary>
     public static string Screen() => string.Join("\n", StandIn.Drawn

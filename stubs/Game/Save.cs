@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Endnight.Utilities;
 using GameStandIn;
 using Sons.Environment;
@@ -70,7 +71,8 @@ namespace Sons.Save
             string dir = Folder(saveId, saveGameType);
             Directory.CreateDirectory(dir);
             foreach (var old in Directory.GetFiles(dir, "*.name")) File.Delete(old);
-            string name = string.IsNullOrEmpty(gameName) ? "Save" : gameName;
+            // A name that already ends in a time ("My Camp 12:30:05") gets the new time in its place.
+            string name = string.IsNullOrEmpty(gameName) ? "Save" : Regex.Replace(gameName, @"[ _]\d\d[:_]\d\d[:_]\d\d$", "");
             foreach (var ch in Path.GetInvalidFileNameChars()) name = name.Replace(ch, '_');
             var now = System.DateTime.Now;
             File.WriteAllText(Path.Combine(dir, $"{name.Replace(' ', '_')}_{now:HH}_{now:mm}_{now:ss}.name"), gameName ?? "");

@@ -154,7 +154,7 @@ public static class Scene
 
         var pack = Child(p, "Backpack", new Vector3(0f, 0.3f, -0.5f));
         var invCam = Child(pack, "InventoryCamera", new Vector3(0f, 0.6f, -0.6f)).AddComponent<InventoryCameraController>();
-        invCam._panTarget = Child(invCam.gameObject, "PanTarget", new Vector3(0f, 0f, 0.6f)).transform;
+        invCam._panTarget = Child(pack, "PanTarget", new Vector3(0f, 0.6f, 0f)).transform;
         var cursor = Child(pack, "InventoryCursor", Vector3.zero).AddComponent<InventoryCursorController>();
         cursor._cursorTransform = Child(cursor.gameObject, "Cursor", Vector3.zero).transform;
         inv._slots = Child(pack, "Slots", new Vector3(-0.6f, 0.3f, 0f)).transform;
@@ -268,6 +268,12 @@ public static class Scene
         var bag = inv.Bag().Select(e => $"{ItemDatabaseManager.Title(e.id)} {e.count}{(lit.Contains(e.id) ? "*" : "")}").ToList();
         sb.AppendLine("bag: " + (bag.Count > 0 ? string.Join(", ", bag) : "empty"));
 
+        var cam = me.GetComponentInChildren<InventoryCameraController>(true);
+        var cur = me.GetComponentInChildren<InventoryCursorController>(true);
+        if (LocalPlayer.IsInInventory && cam != null)
+            sb.AppendLine($"backpack: pan target {V(cam._panTarget.localPosition)} · camera {V(cam.transform.localPosition)} (smooth {cam._panSmoothTime:0.###} s)"
+                + $" · fov {cam._defaultFieldOfView:0} · cursor speed {(cur != null ? cur._cursorMouseSpeed : 0f):0.##}");
+
         var held = inv.HeldOnlyItemController;
         string right = inv.IsRightHandEmpty() ? "empty" : ItemDatabaseManager.Title(inv.RightHandItemId);
         var rw = LocalPlayer.MainCam != null ? LocalPlayer.MainCam.GetComponentInChildren<RangedWeapon>() : null;
@@ -310,22 +316,67 @@ public static class Scene
     private static string V(Vector3 v) => $"({v.x:0.0}, {v.y:0.0}, {v.z:0.0})";
 }
 
-// Stand-in only: the player's own keys. E lifts the nearest log, plank or stone within 3 m; Alpha1 takes the bow
-// out of the bag into the right hand (or puts it back); holding Mouse1 with a ranged weapon out aims; the lighter
-// flickers between 80 and 100 % of its brightness.
+// Stand-in only: the player's own keys. Tab opens and closes the backpack (its pan target back at the centre); while
+// it is open the arrow keys pan (0.5 m/s) with the camera sliding after the target by its smooth time, and the keys
+// below do nothing. Outside it: E lifts the nearest log, plank or stone within 3 m; Alpha1 takes the bow out of the
+// bag into the right hand (or puts it back); holding Mouse1 with a ranged weapon out aims; the arrow keys turn the
+// player (Left/Right) and tilt the camera (Up/Down, within ±80°) at 90°/s. The lighter flickers between 80 and 100 %.
 public class StandInPlayer : MonoBehaviour
 {
-    private const float LighterBase = 1.2f;
+    private const float LighterBase = 1.2f, PanRate = 0.5f, TurnRate = 90f;
     private Light _lighter;
     private bool _aimHeld;
     private RangedWeapon _aimWeapon;
+    private float _pitch;
 
     private void Update()
     {
-        if (Input.GetKeyDown(KeyCode.E)) LiftNearest();
-        if (Input.GetKeyDown(KeyCode.Alpha1)) ToggleBow();
-        Aim();
+        var cam = GetComponentInChildren<InventoryCameraController>(true);
+        if (Input.GetKeyDown(KeyCode.Tab)) ToggleBackpack(cam);
+        if (LocalPlayer.IsInInventory) Pan(cam);
+        else
+        {
+            if (Input.GetKeyDown(KeyCode.E)) LiftNearest();
+            if (Input.GetKeyDown(KeyCode.Alpha1)) ToggleBow();
+            Aim();
+            Turn();
+        }
+        Slide(cam);
         Flicker();
+    }
+
+    private static float Axis(KeyCode minus, KeyCode plus) => (Input.GetKey(plus) ? 1f : 0f) - (Input.GetKey(minus) ? 1f : 0f);
+
+    private void ToggleBackpack(InventoryCameraController cam)
+    {
+        LocalPlayer.IsInInventory = !LocalPlayer.IsInInventory;
+        if (LocalPlayer.IsInInventory && cam != null) cam._panTarget.localPosition = new Vector3(0f, 0.6f, 0f);
+    }
+
+    private static void Pan(InventoryCameraController cam)
+    {
+        if (cam == null) return;
+        var step = new Vector3(Axis(KeyCode.LeftArrow, KeyCode.RightArrow), Axis(KeyCode.DownArrow, KeyCode.UpArrow), 0f) * (PanRate * Time.deltaTime);
+        cam._panTarget.localPosition += step;
+    }
+
+    // The backpack camera keeps 0.6 m behind its pan target and closes the gap with its smooth time as time constant.
+    private static void Slide(InventoryCameraController cam)
+    {
+        if (cam == null) return;
+        var want = cam._panTarget.localPosition + new Vector3(0f, 0f, -0.6f);
+        float k = 1f - System.MathF.Exp(-Time.deltaTime / Mathf.Max(0.001f, cam._panSmoothTime));
+        cam.transform.localPosition += (want - cam.transform.localPosition) * k;
+    }
+
+    private void Turn()
+    {
+        float yaw = Axis(KeyCode.LeftArrow, KeyCode.RightArrow), tilt = Axis(KeyCode.DownArrow, KeyCode.UpArrow);
+        if (yaw != 0f) transform.rotation = Quaternion.AngleAxis(yaw * TurnRate * Time.deltaTime, Vector3.up) * transform.rotation;
+        var cam = LocalPlayer.MainCam;
+        if (tilt == 0f || cam == null) return;
+        _pitch = Mathf.Clamp(_pitch - tilt * TurnRate * Time.deltaTime, -80f, 80f);
+        cam.transform.localRotation = Quaternion.Euler(_pitch, 0f, 0f);
     }
 
     private void LiftNearest()

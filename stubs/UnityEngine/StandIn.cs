@@ -81,7 +81,6 @@ namespace UnityEngine
         // Down in the next frame (GetKeyDown, one KeyDown event or, for a mouse button, a MouseDown), up the frame after.
         public static void Press(KeyCode k) => Pending.Add(() => { GoDown(k); ReleaseNext.Add(k); });
 
-        public static void Hold(KeyCode k, float seconds) { KeyDownHeld(k); Run(seconds); KeyUpHeld(k); }
         public static void KeyDownHeld(KeyCode k) => Pending.Add(() => GoDown(k));
         public static void KeyUpHeld(KeyCode k) => Pending.Add(() => Release(k, true));
 

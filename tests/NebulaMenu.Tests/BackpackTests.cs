@@ -15,7 +15,7 @@ public class BackpackTests
     private static void OpenBackpack()
     {
         World.Load();
-        LocalPlayer.IsInInventory = true;
+        World.Run("key Tab");
         World.Run("wait 0.1");
     }
 
@@ -37,17 +37,24 @@ public class BackpackTests
     }
 
     [Fact]
-    public void RememberView_OpensWhereItLastClosed()
+    public void RememberView_OpensWhereItLastClosed_OnlyWhileOn()
     {
         OpenBackpack();
-        var pan = LocalPlayer.Transform.GetComponentInChildren<InventoryCameraController>(true)._panTarget;
-        pan.localPosition = new Vector3(0.4f, 0.2f, 0.6f);
-        LocalPlayer.IsInInventory = false;
+        var cam = LocalPlayer.Transform.GetComponentInChildren<InventoryCameraController>(true);
+        World.Run("hold Right 0.4");
+        World.Run("wait 0.5");
+        Assert.Equal(0.2f, cam._panTarget.localPosition.x, 3);
+        Assert.Equal(0.2f, cam.transform.localPosition.x, 2);
+        World.Run("key Tab");
+        World.Run("key Tab");
         World.Run("wait 0.1");
-        pan.localPosition = new Vector3(0, 0, 0.6f);
-        LocalPlayer.IsInInventory = true;
+        Assert.Equal(0.2f, cam._panTarget.localPosition.x, 3);
+        Backpack.RememberView.Value = false;
+        World.Run("key Tab");
+        World.Run("key Tab");
         World.Run("wait 0.1");
-        Assert.Equal(new Vector3(0.4f, 0.2f, 0.6f), pan.localPosition);
+        Assert.Equal(0f, cam._panTarget.localPosition.x, 3);
+        Backpack.RememberView.Value = true;
     }
 
     [Fact]
@@ -69,12 +76,10 @@ public class BackpackTests
     public void AltDigit_JumpsToTheFirstItemOfThatSection_OrSaysNone()
     {
         OpenBackpack();
-        StandIn.KeyDownHeld(KeyCode.LeftAlt);
-        World.Run("key Alpha2");
+        World.Run("key LeftAlt+Alpha2");
         Assert.Equal(Slot(ItemIds.EnergyBar).transform.position, Backpack.Cur._cursorTransform.position);
         Assert.True(Slot(ItemIds.EnergyBar).Outlined);
-        World.Run("key Alpha4");
-        StandIn.KeyUpHeld(KeyCode.LeftAlt);
+        World.Run("key LeftAlt+Alpha4");
         Assert.True(World.Shows("No clothes in the backpack"));
     }
 }

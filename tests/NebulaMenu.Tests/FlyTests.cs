@@ -36,7 +36,7 @@ public class FlyTests
     public void Fly_WClimbsOnlyWithLook_AndWithoutSafeLandingTheFallHurts()
     {
         World.Load();
-        Camera.main.transform.localRotation = Quaternion.Euler(-30f, 0f, 0f);
+        World.Run("hold Up 0.34");
         StandIn.KeyDownHeld(KeyCode.W);
         World.Run("wait 0.04");
         Fly.Look.Value = false;
