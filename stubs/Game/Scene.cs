@@ -1,6 +1,6 @@
 // Stand-in only (no part of the host game): the small world that loading a save lays out, going back to the
-// title, the stand-in player's keys (E lifts, Alpha1 bow, Mouse1 aims) and lighter flicker, and Scene.Describe()
-// for the example's `state` command.
+// title, the stand-in player's keys (StandInPlayer), the enemy that hits (StandInEnemy), and Scene.Describe() for
+// the example's `state` command.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -31,7 +31,8 @@ namespace GameStandIn;
 // The world (positions in metres, y up, the ground's top at y = 0):
 //   Terrain (BoxCollider 4000×2×4000), the Player at (0,0,0) facing +z with health 100/100,
 //   Kelvins at (−3,0,12) and (3,0,14), Virginia at (6,0,20), a Cannibal (fighting) at (−8,0,30), a Deer at (10,0,25),
-//   a golf cart at (20,0,5), a placed glider "GliderPickup" at (40,0,40), logs at (1,0,2), (1.6,0,2.4), (2.2,0,2.8),
+//   a golf cart at (20,0,5), a placed glider "GliderPickup" at (40,0,40), a placed Knight V "KnightVPickup" at
+//   (−45,0,45), logs at (1,0,2), (1.6,0,2.4), (2.2,0,2.8),
 //   a plank at (2.6,0,3.2), a stone at (−2.5,0,3), "Wall (blueprint)" at (−6,0,6) with 4 of 12 parts,
 //   /Lakes/Lake1 at (−60,0,−40), /Streams at (50,0,−30), OceanZone at (0,0,−900).
 //   Bag: Bow 1, Arrows 20, Energy Bar 3, Rope 2. Clock: day 1 10:00. Weather: Sunny.
@@ -63,7 +64,9 @@ public static class Scene
         AddKelvin(new Vector3(-3f, 0f, 12f));
         AddKelvin(new Vector3(3f, 0f, 14f));
         AddVirginia(new Vector3(6f, 0f, 20f));
-        Actor("Cannibal", new Vector3(-8f, 0f, 30f), VailActorTypeId.Cannibal, VailActorClassId.Human, 80f)._combatAware = true;
+        var enemy = Actor("Cannibal", new Vector3(-8f, 0f, 30f), VailActorTypeId.Cannibal, VailActorClassId.Human, 80f);
+        enemy._combatAware = true;
+        enemy.gameObject.AddComponent<StandInEnemy>();
         Actor("Deer", new Vector3(10f, 0f, 25f), VailActorTypeId.Deer, VailActorClassId.Animal, 40f);
 
         var cart = Root("GolfCart", new Vector3(20f, 0f, 5f));
@@ -76,6 +79,9 @@ public static class Scene
         Own(new KnightVControlDefinition { name = "KnightVDefinition" });
 
         Box(Root("GliderPickup", new Vector3(40f, 0f, 40f)), new Vector3(0f, 0.5f, 0f), new Vector3(3f, 1f, 2f));
+        var knightV = Root("KnightVPickup", new Vector3(-45f, 0f, 45f));
+        knightV.AddComponent<Rigidbody>();
+        Box(knightV, new Vector3(0f, 0.5f, 0f), new Vector3(1f, 1f, 2f));
 
         Ground(ItemIds.Log, new Vector3(1f, 0f, 2f));
         Ground(ItemIds.Log, new Vector3(1.6f, 0f, 2.4f));
@@ -260,6 +266,13 @@ public static class Scene
             + (fp != null && !fp.Grounded ? " · in the air" : "")
             + (LocalPlayer.IsInInventory ? " · backpack open" : "")
             + (InputSystem.GetState(InputState.EnableLook) ? " · input: menu" : ""));
+        var ride = me.GetComponent<StandInPlayer>()?.Ride;
+        var look = me.GetComponent<PlayerLook>();
+        sb.AppendLine($"body: run speed {fp?._runSpeed:0.0#} · look {look?.CurrentVariation}"
+            + (ride != null ? $" · {(LocalPlayer.IsInGolfCart ? "driving the golf cart" : "riding the Knight V")} at {ride.velocity.magnitude:0.0} m/s" : ""));
+        var terrain = Terrain.activeTerrain;
+        sb.AppendLine($"engine: time scale {Time.timeScale:0.##} · shadows {QualitySettings.shadowDistance:0.#} · LOD bias {QualitySettings.lodBias:0.##}"
+            + $" · FPS limit {Application.targetFrameRate} · grass {terrain?.detailObjectDensity:0.##} · trees {terrain?.treeDistance:0}");
 
         var inv = LocalPlayer.Inventory;
         var lit = new HashSet<int>();
@@ -296,11 +309,18 @@ public static class Scene
                 if (a.IsInCombatAwareState()) s += " fighting";
                 var r = a.GetComponent<Robby>();
                 if (r != null) s += " · " + r.Describe();
+                if (a._statNameMap.TryGetValue("Stats/Energy", out var energy)) s += $" · energy {energy._currentValue:0}/{energy._max:0}";
+                var model = a.GetComponentInChildren<Animator>();
+                if (r != null && model != null) s += $" · work ×{model.speed:0.##}";
+                if (!a.DamageEnabled) s += " · can't die";
+                var beckon = a.GetComponent<BeckonLocationStimuli>();
+                if (beckon != null) s += beckon.enabled ? " · beckons" : " · beckon off";
                 actors.Add(s);
             }
         sb.AppendLine("actors: " + (actors.Count > 0 ? string.Join("; ", actors) : "none"));
 
-        var lights = Object.FindObjectsOfType<Light>().Where(l => l.enabled).Select(l => $"{l.gameObject.name} {l.intensity:0.##}");
+        var lights = Object.FindObjectsOfType<Light>().Where(l => l.enabled)
+            .Select(l => $"{l.gameObject.name} {l.intensity:0.##} range {l.range:0.#} #{(int)(l.color.r * 255):X2}{(int)(l.color.g * 255):X2}{(int)(l.color.b * 255):X2}");
         sb.AppendLine("lights: " + string.Join(", ", lights));
 
         var ground = Object.FindObjectsOfType<PickUp>().Select(p => $"{p.gameObject.name} {V(p.transform.position)}").ToList();
@@ -320,7 +340,10 @@ public static class Scene
 // it is open the arrow keys pan (0.5 m/s) with the camera sliding after the target by its smooth time, and the keys
 // below do nothing. Outside it: E lifts the nearest log, plank or stone within 3 m; Alpha1 takes the bow out of the
 // bag into the right hand (or puts it back); holding Mouse1 with a ranged weapon out aims; the arrow keys turn the
-// player (Left/Right) and tilt the camera (Up/Down, within ±80°) at 90°/s. The lighter flickers between 80 and 100 %.
+// player (Left/Right) and tilt the camera (Up/Down, within ±80°) at 90°/s. With nothing to lift in reach, E gets into
+// the golf cart or onto the Knight V within 3 m (and E again gets out beside it); the player sits on it, the arrows
+// turn it and W drives it forward at its tuning's top speed (closing in with a 0.3 s time constant, as it slows
+// without W). The lighter flickers between 80 and 100 %.
 public class StandInPlayer : MonoBehaviour
 {
     private const float LighterBase = 1.2f, PanRate = 0.5f, TurnRate = 90f;
@@ -328,6 +351,10 @@ public class StandInPlayer : MonoBehaviour
     private bool _aimHeld;
     private RangedWeapon _aimWeapon;
     private float _pitch;
+    private Rigidbody _ride;
+
+    // The body of the golf cart or Knight V the player sits on; null on foot.
+    internal Rigidbody Ride => _ride;
 
     private void Update()
     {
@@ -336,10 +363,11 @@ public class StandInPlayer : MonoBehaviour
         if (LocalPlayer.IsInInventory) Pan(cam);
         else
         {
-            if (Input.GetKeyDown(KeyCode.E)) LiftNearest();
+            if (Input.GetKeyDown(KeyCode.E) && (_ride != null || !LiftNearest())) ToggleRide();
             if (Input.GetKeyDown(KeyCode.Alpha1)) ToggleBow();
             Aim();
             Turn();
+            Drive();
         }
         Slide(cam);
         Flicker();
@@ -372,14 +400,63 @@ public class StandInPlayer : MonoBehaviour
     private void Turn()
     {
         float yaw = Axis(KeyCode.LeftArrow, KeyCode.RightArrow), tilt = Axis(KeyCode.DownArrow, KeyCode.UpArrow);
-        if (yaw != 0f) transform.rotation = Quaternion.AngleAxis(yaw * TurnRate * Time.deltaTime, Vector3.up) * transform.rotation;
+        var body = _ride != null ? _ride.transform : transform;
+        if (yaw != 0f) body.rotation = Quaternion.AngleAxis(yaw * TurnRate * Time.deltaTime, Vector3.up) * body.rotation;
         var cam = LocalPlayer.MainCam;
         if (tilt == 0f || cam == null) return;
         _pitch = Mathf.Clamp(_pitch - tilt * TurnRate * Time.deltaTime, -80f, 80f);
         cam.transform.localRotation = Quaternion.Euler(_pitch, 0f, 0f);
     }
 
-    private void LiftNearest()
+    private void ToggleRide()
+    {
+        var knightV = GetComponentInChildren<PlayerKnightVAction>(true);
+        if (_ride != null)
+        {
+            transform.position = _ride.position + _ride.transform.right * 2f;
+            GetComponent<Rigidbody>().velocity = Vector3.zero;
+            LocalPlayer.IsInGolfCart = false;
+            knightV._riding = false; knightV._rigidbody = null; knightV.gameObject.SetActive(false);
+            _ride = null;
+            return;
+        }
+        foreach (var c in Physics.OverlapSphere(transform.position, 3f))
+        {
+            var root = c.transform.root;
+            bool cart = root.GetComponent<GolfCartController>() != null;
+            if (!cart && !root.name.Contains("KnightVPickup")) continue;
+            _ride = root.GetComponent<Rigidbody>();
+            if (cart) LocalPlayer.IsInGolfCart = true;
+            else { knightV._riding = true; knightV._rigidbody = _ride; knightV.gameObject.SetActive(true); }
+            return;
+        }
+    }
+
+    private void Drive()
+    {
+        if (_ride == null) return;
+        float top = LocalPlayer.IsInGolfCart
+            ? Resources.FindObjectsOfTypeAll<GolfCartControllerDefinition>().FirstOrDefault()?.AccelerationMaxSpeed ?? 0f
+            : Resources.FindObjectsOfTypeAll<KnightVControlDefinition>().FirstOrDefault()?.MaxVelocity ?? 0f;
+        var v = _ride.velocity;
+        var flat = new Vector3(v.x, 0f, v.z);
+        var want = Input.GetKey(KeyCode.W) ? Vector3.ProjectOnPlane(_ride.transform.forward, Vector3.up).normalized * top : Vector3.zero;
+        flat += (want - flat) * (1f - System.MathF.Exp(-Time.deltaTime / 0.3f));
+        _ride.velocity = new Vector3(flat.x, v.y, flat.z);
+    }
+
+    // After the physics step: the player sits on top of the vehicle, facing its way and moving with it.
+    private void LateUpdate()
+    {
+        if (_ride == null) return;
+        var top = _ride.GetComponent<Collider>().ClosestPoint(_ride.position + Vector3.up * 10f);
+        transform.SetPositionAndRotation(new Vector3(_ride.position.x, top.y, _ride.position.z), _ride.rotation);
+        var rb = GetComponent<Rigidbody>();
+        if (rb != null) rb.velocity = new Vector3(_ride.velocity.x, 0f, _ride.velocity.z);
+    }
+
+    // The nearest log, plank or stone within 3 m is lifted; false when there is none.
+    private bool LiftNearest()
     {
         PickUp best = null;
         float bd = 3f;
@@ -390,6 +467,7 @@ public class StandInPlayer : MonoBehaviour
         }
         var ctrl = GetComponent<HeldOnlyItemController>();
         if (best != null && ctrl != null) ctrl.Lift(best._itemId, best.gameObject);
+        return best != null;
     }
 
     private void ToggleBow()
@@ -426,5 +504,36 @@ public class StandInPlayer : MonoBehaviour
             _lighter = t != null ? t.GetComponent<Light>() : null;
         }
         if (_lighter != null) _lighter.intensity = LighterBase * Random.Range(0.8f, 1f);
+    }
+}
+
+// Stand-in only: a fighting actor hits whoever is nearest within 2 m (the player, a Kelvin or Virginia) for 4 health
+// once a second, through their own health (an actor whose damage the game has switched off takes none).
+public class StandInEnemy : MonoBehaviour
+{
+    private float _next;
+
+    private void Update()
+    {
+        var me = GetComponent<VailActor>();
+        if (me == null || !me.IsInCombatAwareState() || Time.time < _next) return;
+        Transform best = null;
+        float bd = 2f;
+        void Consider(Transform t)
+        {
+            if (t == null) return;
+            float d = Vector3.Distance(transform.position, t.position);
+            if (d <= bd) { bd = d; best = t; }
+        }
+        if (LocalPlayer.Vitals != null) Consider(LocalPlayer.Transform);
+        var list = VailActorManager._instance?._activeActors;
+        if (list != null)
+            for (int i = 0; i < list.Count; i++)
+                if (list[i] != null && !list[i]._isDead && (list[i].TypeId == VailActorTypeId.Kelvin || list[i].TypeId == VailActorTypeId.Virginia))
+                    Consider(list[i].transform);
+        if (best == null) return;
+        _next = Time.time + 1f;
+        if (best == LocalPlayer.Transform) LocalPlayer.Vitals.Damage(4f);
+        else best.GetComponent<VailActor>().DrainHealth(4f);
     }
 }

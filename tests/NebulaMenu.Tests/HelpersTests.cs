@@ -3,6 +3,7 @@ using System.Linq;
 using Sons.Ai.Vail;
 using Sons.Ai.Vail.StimuliTypes;
 using Sons.Gameplay;
+using TheForest.Utils;
 using UnityEngine;
 using Xunit;
 
@@ -32,10 +33,13 @@ public class HelpersTests
     }
 
     [Fact]
-    public void Heal_FillsHisHealth()
+    public void Heal_FillsTheHealthTheEnemyTookOff()
     {
         Page();
-        Kelvin().DrainHealth(60);
+        PlayerTeleportUtil.GotoPosition(new Vector3(-8, 0, 27));
+        World.ClickRow("Kelvin  MAIN", "Bring here");
+        World.Run("wait 1.5");
+        Assert.Equal(92f, Kelvin().GetHealth());
         World.Click("Heal");
         Assert.Equal(100f, Kelvin().GetHealth());
         Assert.True(World.Shows("Kelvin healed"));

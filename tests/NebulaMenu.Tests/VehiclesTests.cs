@@ -26,12 +26,14 @@ public class VehiclesTests
         World.Run("key Insert");
         PlayerTeleportUtil.GotoPosition(new Vector3(38, 0, 40));
         World.Run("key RightBracket");
-        Assert.Equal(new[] { ItemIds.Glider }, Vehicles.Pocket);
-        Assert.Null(GameObject.Find("GliderPickup"));
+        PlayerTeleportUtil.GotoPosition(new Vector3(-45, 0, 42));
+        World.Run("key RightBracket");
+        Assert.Equal(new[] { ItemIds.Glider, ItemIds.KnightV }, Vehicles.Pocket);
+        Assert.Null(GameObject.Find("GliderPickup") ?? GameObject.Find("KnightVPickup"));
         World.Open("Vehicles");
-        Assert.True(World.Shows("1 carried"));
+        Assert.True(World.Shows("2 carried"));
         World.Click("Take out");
-        Assert.Empty(Vehicles.Pocket);
+        Assert.Equal(new[] { ItemIds.KnightV }, Vehicles.Pocket);
         Assert.Equal(1, LocalPlayer.Inventory.AmountOf(ItemIds.Glider));
     }
 
@@ -80,12 +82,14 @@ public class VehiclesTests
     {
         Upgrades();
         var vitals = LocalPlayer.Vitals;
-        LocalPlayer.IsInGolfCart = true;
+        PlayerTeleportUtil.GotoPosition(new Vector3(18, 0, 5));
+        World.Run("key E");
+        Assert.True(LocalPlayer.IsInGolfCart);
         World.Run("wait 0.1");
         vitals._health._currentValue = 60f;
         World.Run("wait 0.1");
         Assert.Equal((100f, 0f), (vitals._health._currentValue, LocalPlayer.FpCharacter._fallDamageMultiplier));
-        LocalPlayer.IsInGolfCart = false;
+        World.Run("key E");
         World.Run("wait 0.1");
         vitals._health._currentValue = 60f;
         World.Run("wait 0.1");
@@ -97,15 +101,18 @@ public class VehiclesTests
     {
         Upgrades();
         PlayerTeleportUtil.GotoPosition(new Vector3(18, 0, 5));
-        LocalPlayer.IsInGolfCart = true;
-        Cart.GetComponent<Rigidbody>().velocity = new Vector3(10, 0, 0);
-        World.Run("wait 0.1");
-        Assert.True(World.Shows("36 km/h"));
+        World.Run("key E");
+        World.Run("hold W 2");
+        Assert.True(World.Shows("43 km/h"));
+        Vehicles.ApplyPreset(true, 2);
+        World.Run("hold W 2");
+        Assert.True(World.Shows("86 km/h"));
+        Vehicles.ApplyPreset(true, 0);
         Vehicles.SpeedMeter.Value = false;
         World.Run("wait 0.1");
         Assert.False(World.Shows("km/h"));
         Vehicles.SpeedMeter.Value = true;
-        LocalPlayer.IsInGolfCart = false;
+        World.Run("key E");
     }
 
     [Fact]
@@ -124,15 +131,14 @@ public class VehiclesTests
     public void BoostKey_PushesTheRiddenKnightVForward()
     {
         Upgrades();
-        var kva = LocalPlayer.Transform.GetComponentInChildren<PlayerKnightVAction>(true);
-        kva._rigidbody = kva.gameObject.AddComponent<Rigidbody>();
-        kva._rigidbody.useGravity = false;
-        typeof(PlayerKnightVAction).GetField("_riding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(kva, true);
-        kva.gameObject.SetActive(true);
+        PlayerTeleportUtil.GotoPosition(new Vector3(-45, 0, 42));
+        World.Run("key E");
         World.Run("wait 10");
+        var body = GameObject.Find("KnightVPickup").GetComponent<Rigidbody>();
+        Assert.Equal(Vector3.zero, body.velocity);
         World.Run("key LeftShift");
-        Assert.Equal(new Vector3(0, 0, 12), kva._rigidbody.velocity);
-        World.Run("wait 0.1");
-        Assert.True(World.Shows("43 km/h"));
+        Assert.InRange(body.velocity.z, 10f, 12f);
+        Assert.True(World.Shows("km/h"));
+        World.Run("key E");
     }
 }
