@@ -488,8 +488,10 @@ namespace NebulaMenu
             // this it would jump back to the game's clock for 0.25 s.
             float t = _timeSlider >= 0 ? _timeSlider : CurrentHours();
             int th = Mathf.FloorToInt(t) % 24;
-            // The clock's own minute is rounded back (07:02 is 7.0333… in float); a dragged value is floored as it is applied.
-            int tm = _timeSlider >= 0 ? Mathf.FloorToInt((t - Mathf.Floor(t)) * 60f) : Mathf.RoundToInt((t - Mathf.Floor(t)) * 60f);
+            // The clock's own minute is rounded back (07:02 is 7.0333… in float, 1.99998 minutes);
+            // a dragged value is floored, as it is applied.
+            float tmf = (t - Mathf.Floor(t)) * 60f;
+            int tm = _timeSlider >= 0 ? Mathf.FloorToInt(tmf) : Mathf.RoundToInt(tmf);
             float nt = SliderRow(new Rect(c.x, y, c.width, 30), "Time of day", t, 0f, 23.99f, $"{th:00}:{tm:00}", true);
             // Each move restarts the 0.25 s wait. The time is only set once the slider has been
             // still for that long.
