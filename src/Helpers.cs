@@ -220,9 +220,9 @@ internal static class Helpers
 
     internal static void Rename(int slot, string name)
     {
-        // The file stores one "slot|name" line per name, so a bar or newline in a name would
+        // The file stores one "slot|name" line per name, so a bar or line break in a name would
         // corrupt it. A blank name removes the entry.
-        name = (name ?? "").Replace("|", "").Replace("\n", " ").Trim();
+        name = (name ?? "").Replace("|", "").Replace("\r", " ").Replace("\n", " ").Trim();
         if (name.Length == 0) Names.Remove(slot); else Names[slot] = name;
         SaveNames();
     }

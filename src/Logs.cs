@@ -107,7 +107,7 @@ internal static partial class Logs
         if (keysFree)
         {
             // At most one hotkey action runs per frame, and put-away wins over convert and drop.
-            if (Features.KeyDown(StowKey)) { Stow(c); }
+            if (Features.KeyDown(StowKey)) { Stow(c); held = c._heldCount; id = c._heldItemId; }
             else if (Features.KeyDown(ConvertKey) && held > 0 && IsLogItem(id)) { ConvertAll(id, fromKey: true); }
             else if (Features.KeyDown(DropKey)) { StartDropAll(); }
         }

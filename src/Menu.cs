@@ -155,6 +155,7 @@ namespace NebulaMenu
                 Cheats.ForgetAll();
                 _reapplyAt = -1f;
                 if (!Settings.Remember.Value) Settings.SavedCheats.Value = "";
+                _inWorld = false;
                 if (_open) SetOpen(false);
             }
             _inWorld = world;
@@ -688,7 +689,7 @@ namespace NebulaMenu
                 else
                 {
                     if (Button(new Rect(c.x + 300, cb, 28, 26), "−", true))
-                        Carry.SetPerItem(selected.Id, System.Math.Max(normal, (own > 0 ? own : perStack) - (perStack > 50 ? 10 : 1)));
+                        Carry.SetPerItem(selected.Id, System.Math.Max(normal, (own > 0 ? own : perStack) - (perStack >= 50 ? 10 : 1)));
                     var showN = new Rect(c.x + 330, cb + 4, 60, 20);
                     GUI.Label(showN, "<b>" + (own > 0 ? own : perStack) + "</b>", _center);
                     if (Button(new Rect(c.x + 392, cb, 28, 26), "+", true))
@@ -1181,7 +1182,7 @@ namespace NebulaMenu
                 Vector2 sz = _note.CalcSize(text);
                 Rect r = new Rect(Screen.width / 2f - sz.x / 2f - 12f, y - 26f, sz.x + 24f, 24f);
                 Round(r, new Color(0.055f, 0.063f, 0.071f, 0.82f));
-                Pill(new Rect(r.x, r.y, 3f, r.height), new Color(Accent.r, Accent.g, Accent.b, 0f));
+                Pill(new Rect(r.x, r.y, 3f, r.height), new Color(Accent.r, Accent.g, Accent.b, 1f));
                 GUI.Label(new Rect(r.x + 12f, r.y + 4f, sz.x + 4f, 18f), text, _note);
                 y -= 30f;
             }

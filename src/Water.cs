@@ -114,7 +114,7 @@ internal static class Water
                     var z = lake.GetChild(j);
                     // Only zone and surface children of each lake lose colliders; the rest of the
                     // lake stays.
-                    if (z.name.EndsWith("Zone_") || z.name.EndsWith("Surface_"))
+                    if (z.name.StartsWith("Zone_") || z.name.StartsWith("Surface_"))
                         foreach (var col in z.GetComponentsInChildren<Collider>(true)) Off(col);
                 }
             }

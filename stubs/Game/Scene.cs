@@ -94,8 +94,8 @@ public static class Scene
 
         var lakes = Root("Lakes", new Vector3(-60f, 0f, -40f));
         var lake = Child(lakes, "Lake1", Vector3.zero);
-        Box(Child(lake, "Lake1Zone_", Vector3.zero), new Vector3(0f, -2f, 0f), new Vector3(30f, 4f, 30f));
-        Box(Child(lake, "Lake1Surface_", Vector3.zero), new Vector3(0f, -0.1f, 0f), new Vector3(30f, 0.2f, 30f));
+        Box(Child(lake, "Zone_Lake1", Vector3.zero), new Vector3(0f, -2f, 0f), new Vector3(30f, 4f, 30f));
+        Box(Child(lake, "Surface_Lake1", Vector3.zero), new Vector3(0f, -0.1f, 0f), new Vector3(30f, 0.2f, 30f));
         Box(Child(lake, "Lake1Shore", new Vector3(16f, 0f, 0f)), new Vector3(0f, 0.2f, 0f), new Vector3(2f, 0.4f, 30f));
         var streams = Root("Streams", new Vector3(50f, 0f, -30f));
         Box(Child(streams, "Stream1", Vector3.zero), new Vector3(0f, -0.5f, 0f), new Vector3(4f, 1f, 40f));
@@ -257,7 +257,7 @@ public static class Scene
     // A few lines about the stand-in world for the example's `state` command.
     public static string Describe()
     {
-        if (!LocalPlayer.IsInWorld || LocalPlayer.Transform == null) return "title screen (no world loaded)";
+        if (!LocalPlayer.IsInWorld || LocalPlayer.Transform == null) return $"title screen (no world loaded) · mouse {(Cursor.visible ? "shown" : "hidden")}";
         var sb = new StringBuilder();
         var me = LocalPlayer.Transform;
         var hp = LocalPlayer.Vitals._health;

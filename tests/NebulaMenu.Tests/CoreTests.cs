@@ -25,6 +25,10 @@ public class CoreTests
         World.Run("key Insert");
         Assert.False(Menu.IsOpen);
         Assert.False(World.Shows("Insert to close"));
+        World.Run("key Insert");
+        World.Run("title");
+        Assert.False(Menu.IsOpen);
+        Assert.True(Cursor.visible);
     }
 
     [Theory]

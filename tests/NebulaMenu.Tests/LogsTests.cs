@@ -33,6 +33,17 @@ public class LogsTests
     }
 
     [Fact]
+    public void PutAwayKey_WithOneLogInHand_LeavesTheHandEmpty()
+    {
+        World.Load();
+        Cheats.Set(World.Cheat("logcarry"), true);
+        World.Run("key E");
+        World.Run("key BackQuote");
+        World.Run("wait 0.2");
+        Assert.Equal((0, 1), (Logs.HeldCount, Logs.StashTotal));
+    }
+
+    [Fact]
     public void Convert_MenuCellTurnsTheStashOneToOne_KeyTurnsItIntoTheHeldType()
     {
         World.Load();
