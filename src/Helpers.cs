@@ -12,7 +12,7 @@ internal static class Helpers
 {
     internal static ConfigEntry<float> WorkSpeed;
     internal static ConfigEntry<bool> ShowTask;
-    static readonly Dictionary<nint, (float baseSpd, float set)> _anim = new();
+    static readonly Dictionary<nint, (float baseSpd, float set)> _animSpeed = new();
     static float _next;
     static readonly List<MonoBehaviour> _beckonOff = new();
     static float _nextBeckon;
@@ -140,13 +140,13 @@ internal static class Helpers
     internal static void LateUpdate()
     {
         float mult = WorkSpeed.Value;
-        if (mult <= 1.001f && _anim.Count == 0) return;
+        if (mult <= 1.001f && _animSpeed.Count == 0) return;
         foreach (var k in Find(VailActorTypeId.Kelvin))
         {
             if (!_animOf.TryGetValue(k.Pointer, out var anim) || anim == null)
                 _animOf[k.Pointer] = anim = k.GetComponentInChildren<Animator>();
             if (anim == null) continue;
-            _anim.TryGetValue(anim.Pointer, out var st);
+            _animSpeed.TryGetValue(anim.Pointer, out var st);
             float cur = anim.speed;
             // A speed that differs from the one last set means the game changed it, so that
             // becomes the new base. With base 1 and ×2, the speed is set to 2; if the game then
@@ -154,8 +154,8 @@ internal static class Helpers
             if (System.Math.Abs(cur - st.set) > 0.0001f) st.baseSpd = cur; // value changed on its own
             float set = st.baseSpd * mult;
             // Back at ×1, the base speed is restored and tracking stops.
-            if (mult <= 1.001f) { anim.speed = st.baseSpd; _anim.Remove(anim.Pointer); }
-            else { anim.speed = set; _anim[anim.Pointer] = (st.baseSpd, set); }
+            if (mult <= 1.001f) { anim.speed = st.baseSpd; _animSpeed.Remove(anim.Pointer); }
+            else { anim.speed = set; _animSpeed[anim.Pointer] = (st.baseSpd, set); }
         }
     }
 
@@ -310,10 +310,10 @@ internal static class Helpers
 
     internal static string OrderLabel(Sons.Gameplay.Robby r, string key, string extra, string fallback)
     {
-        string k2 = key + "|" + extra;
+        string cacheKey = key + "|" + extra;
         // An empty cached label means "use the fallback". The fallback differs per call, so it is
         // not cached itself.
-        if (_labels.TryGetValue(k2, out var cl)) return cl.Length > 0 ? cl : fallback;
+        if (_labels.TryGetValue(cacheKey, out var cachedLabel)) return cachedLabel.Length > 0 ? cachedLabel : fallback;
         string s = null;
         try
         {
@@ -328,7 +328,7 @@ internal static class Helpers
             s = Pretty(s.Replace(' ', '_')); // "ROBBY_FLAMETHROWER" -> "Flamethrower"
         // Only the first letter stays upper: "Flame Thrower" becomes "Flame thrower".
         if (s != null && s.Length > 1) s = char.ToUpper(s[0]) + s.Substring(1).ToLower();
-        _labels[k2] = s ?? "";
+        _labels[cacheKey] = s ?? "";
         return string.IsNullOrWhiteSpace(s) ? fallback : s;
     }
 

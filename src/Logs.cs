@@ -165,15 +165,15 @@ internal static partial class Logs
     }
 
     // Drive the second-log mesh via Construction.Anim.LogVisibilityController.
-    private static Construction.Anim.LogVisibilityController? _lvc;
+    private static Construction.Anim.LogVisibilityController? _logVisibility;
     private static void SetSecondLogVisible(bool v)
     {
         try
         {
             // Found once, including inactive children, and cached; failures are ignored since only
             // the visible mesh depends on it.
-            if (_lvc == null) _lvc = LocalPlayer.GameObject.GetComponentInChildren<Construction.Anim.LogVisibilityController>(true);
-            _lvc?.SetAdditionalLogVisibility(v);
+            if (_logVisibility == null) _logVisibility = LocalPlayer.GameObject.GetComponentInChildren<Construction.Anim.LogVisibilityController>(true);
+            _logVisibility?.SetAdditionalLogVisibility(v);
         }
         catch { }
     }

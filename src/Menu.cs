@@ -642,8 +642,8 @@ namespace NebulaMenu
             GUI.BeginGroup(area);
             // Drawing starts at the first row still in view. For example, a scroll of 120 gives
             // row 2, so index 6, and rows above the area are never drawn.
-            int firstRow = Mathf.Max(0, Mathf.FloorToInt(_scroll / 50f) * 3);
-            for (int i = firstRow; i < _filtered.Count; i++)
+            int first = Mathf.Max(0, Mathf.FloorToInt(_scroll / 50f) * 3);
+            for (int i = first; i < _filtered.Count; i++)
             {
                 int row = i / 3, colIdx = i % 3;
                 float ry = row * 50f - _scroll;
@@ -757,22 +757,22 @@ namespace NebulaMenu
                     var ev = Event.current;
                     // Enter and Escape are read before the TextField is drawn, because the field
                     // can consume the key event.
-                    bool nmKey = ev.type == EventType.KeyDown && (ev.keyCode == KeyCode.Return || ev.keyCode == KeyCode.KeypadEnter)
+                    bool focusEnter = ev.type == EventType.KeyDown && (ev.keyCode == KeyCode.Return || ev.keyCode == KeyCode.KeypadEnter)
                                && GUI.GetNameOfFocusedControl() == "nm_rename";
-                    bool nmEsc = ev.type == EventType.KeyDown && ev.keyCode == KeyCode.Escape
+                    bool focusEscape = ev.type == EventType.KeyDown && ev.keyCode == KeyCode.Escape
                                && GUI.GetNameOfFocusedControl() == "nm_rename";
                     _renameText = GUI.TextField(new Rect(nb.x + 8, nb.y + 2, nb.width - 16, 20), _renameText ?? "", 32, _field);
                     if (_renameFocus) { GUI.FocusControl("nm_rename"); _renameFocus = false; }
-                    if (Button(new Rect(c.x + c.width - 206, y + 3, 70, 24), "Save", false) || nmKey)
+                    if (Button(new Rect(c.x + c.width - 206, y + 3, 70, 24), "Save", false) || focusEnter)
                     {
                         // '|', ';' and the spaces around the name are removed before saving. If
                         // nothing is left, the old name stays.
                         string nm = (_renameText ?? "").Replace("|", "").Replace(";", "").Trim();
                         if (nm.Length > 0) { s.Name = nm; Teleport.Save(_spots); Flash("Renamed to " + nm); }
                         _renameIdx = -1;
-                        if (nmKey) ev.Use();
+                        if (focusEnter) ev.Use();
                     }
-                    if (Button(new Rect(c.x + c.width - 130, y + 3, 80, 24), "Cancel", true) || nmEsc) { _renameIdx = -1; if (nmEsc) ev.Use(); }
+                    if (Button(new Rect(c.x + c.width - 130, y + 3, 80, 24), "Cancel", true) || focusEscape) { _renameIdx = -1; if (focusEscape) ev.Use(); }
                     continue;
                 }
                 Row(new Rect(c.x, y, c.width, 30), s.Name, false);
@@ -1371,12 +1371,12 @@ namespace NebulaMenu
             y = Group(c, y, "UPGRADES");
             CheatRow(c, ref y, "upgrades");
             _vehTab = ChipsRow(c, ref y, "Vehicle", new[] { "Golf cart", "Knight V" }, _vehTab);
-            bool ct = _vehTab == 0;
-            int np = ChipsRow(c, ref y, "Preset", Vehicles.PresetNames, ct ? Vehicles.CartPreset.Value : Vehicles.KnightPreset.Value);
+            bool cart = _vehTab == 0;
+            int np = ChipsRow(c, ref y, "Preset", Vehicles.PresetNames, cart ? Vehicles.CartPreset.Value : Vehicles.KnightPreset.Value);
             // ApplyPreset runs only when a different chip is picked, and only for the vehicle tab
             // that is shown.
-            if (np != (ct ? Vehicles.CartPreset.Value : Vehicles.KnightPreset.Value)) Vehicles.ApplyPreset(ct, np);
-            if (ct)
+            if (np != (cart ? Vehicles.CartPreset.Value : Vehicles.KnightPreset.Value)) Vehicles.ApplyPreset(cart, np);
+            if (cart)
             {
                 FloatRow(c, ref y, "Top speed", Vehicles.CartSpeed, 0.5f, 4f, "{0:0.0}×", 0.1f);
                 FloatRow(c, ref y, "Power", Vehicles.CartAccel, 0.5f, 5f, "{0:0.0}×", 0.1f);
@@ -1708,7 +1708,7 @@ namespace NebulaMenu
         private void KelvinOrders(Rect c, ref float y, Sons.Ai.Vail.VailActor k, string nm)
         {
             var cats = Helpers.OrderMenu(Helpers.RobbyFor(k));
-            float indentY = y;
+            float top = y;
             Rect panel = new Rect(c.x + 14, y, c.width - 28, 0);
             // null means his order list is not available yet. The player is asked to open the
             // panel again.
@@ -1732,7 +1732,7 @@ namespace NebulaMenu
             }
             Hint(panel, ref y, "Orders work like his notepad: build and clear orders start where you are standing.", 1);
             // The accent bar runs from the top of the panel to wherever the rows ended.
-            Fill(new Rect(c.x + 6, indentY, 2, y - indentY), new Color(Accent.r, Accent.g, Accent.b, 0.6f));
+            Fill(new Rect(c.x + 6, top, 2, y - top), new Color(Accent.r, Accent.g, Accent.b, 0.6f));
         }
 
         private int ChipsWrap(Rect c, ref float y, string label, System.Collections.Generic.List<string> opts)
@@ -1918,9 +1918,9 @@ namespace NebulaMenu
                 bool sel = guid == _modSel;
                 if (sel) Round(r, new Color(Accent.r, Accent.g, Accent.b, 0.16f));
                 else if (r.Contains(Event.current.mousePosition)) Round(r, new Color(1, 1, 1, 0.04f));
-                var dot = GUI.color; GUI.color = new Color(0.37f, 0.83f, 0.35f);
+                var prev = GUI.color; GUI.color = new Color(0.37f, 0.83f, 0.35f);
                 GUI.DrawTexture(new Rect(r.x + 8, r.y + 10, 7, 7), _circle);
-                GUI.color = dot;
+                GUI.color = prev;
                 // Names longer than 17 characters are cut to 16 and an ellipsis.
                 GUI.Label(new Rect(r.x + 22, r.y + 5, lw - 70, 18), name.Length > 17 ? name.Substring(0, 16) + "…" : name,
                     sel ? _tabOn : _tab);
@@ -1931,10 +1931,10 @@ namespace NebulaMenu
 
             // right side: that mod's own settings
             float rBottom = y;
-            var sel2 = mods.FirstOrDefault(m => m.guid == _modSel);
+            var chosen = mods.FirstOrDefault(m => m.guid == _modSel);
             Rect right = new Rect(c.x + lw + 16, top, c.width - lw - 16, c.height);
             y = top;
-            if (sel2.config == null)
+            if (chosen.config == null)
             {
                 GUI.Label(new Rect(right.x, y + 4, right.width, 40), "This mod has no settings the menu can reach.", _small);
                 y += 30;
@@ -1942,23 +1942,23 @@ namespace NebulaMenu
             else
             {
                 string lastSection = null;
-                foreach (var kv in sel2.config)
+                foreach (var kv in chosen.config)
                 {
                     var e = kv.Value;
                     // For this menu's own plugin, only the "Menu" section is listed here.
-                    if (sel2.guid == "prironia.sotf.nebulamenu" && e.Definition.Section != "Menu") continue;
+                    if (chosen.guid == "prironia.sotf.nebulamenu" && e.Definition.Section != "Menu") continue;
                     if (e.Definition.Section != lastSection) { lastSection = e.Definition.Section; y = Group(right, y, lastSection.ToUpperInvariant()); }
                     EntryRow(right, ref y, e.Definition.Key, e, clashSet.Contains(e));
                 }
-                if (sel2.guid == "prironia.sotf.nebulamenu")
+                if (chosen.guid == "prironia.sotf.nebulamenu")
                 { GUI.Label(new Rect(right.x, y + 6, right.width, 20), "Everything else for Nebula Menu is on its own page.", _small); y += 28; }
                 y += 6;
                 if (Button(new Rect(right.xMax - 140, y, 140, 26), "Reset this mod", true))
                 {
                     // Every entry of that config goes back to its default, also entries not listed
                     // above.
-                    foreach (var kv in sel2.config) kv.Value.BoxedValue = kv.Value.DefaultValue;
-                    Flash(sel2.name + ": settings reset");
+                    foreach (var kv in chosen.config) kv.Value.BoxedValue = kv.Value.DefaultValue;
+                    Flash(chosen.name + ": settings reset");
                 }
                 y += 34;
             }

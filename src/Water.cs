@@ -48,8 +48,8 @@ internal static class Water
     {
         try
         {
-            var Sys = Endnight.Types.SingletonBehaviour<StructureCraftingSystem>._instance;
-            if (Sys != null && Sys.InBuildMode) return true;
+            var crafting = Endnight.Types.SingletonBehaviour<StructureCraftingSystem>._instance;
+            if (crafting != null && crafting.InBuildMode) return true;
             if (LocalPlayer.IsConstructing) return true;
             // Any held-only count qualifies here, not just log types.
             if (Logs.HeldCount > 0) return true;
