@@ -169,8 +169,7 @@ namespace NebulaMenu
             ClearOutline();
             q = (q ?? "").Trim().ToLowerInvariant();
             if (q.Length == 0) { MatchCount = 0; return 0; }
-            var all = LayoutItems();
-            var hits = all.Where(li => Title(li).Contains(q)).ToList();
+            var hits = LayoutItems().Where(li => Title(li).Contains(q)).ToList();
             MatchCount = hits.Count;
             if (hits.Count == 0) return 0;
             // A new search starts at the first hit. "next" wraps around, so with 3 hits, index 2

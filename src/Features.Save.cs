@@ -203,7 +203,7 @@ namespace NebulaMenu
             {
                 string name = LastName ?? NameFromFolder() ?? "Nebula save";
                 SaveGameManager.Save(SaveType, name, SaveId);
-                Status = auto ? $"autosaved {System.DateTime.Now:HH:mm}" : $"saved {System.DateTime.Now:HH:mm}";
+                Status = auto ? $"autosaved {DateTime.Now:HH:mm}" : $"saved {DateTime.Now:HH:mm}";
                 return true;
             }
             catch (Exception e) { Plugin.L.LogWarning("Save failed: " + e); Hud.Toast("Save failed", 2f); return false; }

@@ -233,7 +233,7 @@ internal static class Helpers
         if (SaveMgr.SaveId == 0) return;
         System.IO.Directory.CreateDirectory(SaveMgr.DataDir);
         System.IO.File.WriteAllLines(NamesFile(SaveMgr.SaveId.ToString()),
-            System.Linq.Enumerable.Select(Names, kv => $"{kv.Key}|{kv.Value}"));
+            Names.Select(kv => $"{kv.Key}|{kv.Value}"));
     }
     internal static void OnWorldLoaded(string id)
     {
@@ -348,7 +348,7 @@ internal static class Helpers
             sb.Append(c);
         }
         var words = sb.ToString().Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-        return string.Join(" ", System.Linq.Enumerable.Select(words, w => w.Length == 0 ? w : char.ToUpper(w[0]) + w.Substring(1).ToLower()));
+        return string.Join(" ", words.Select(w => w.Length == 0 ? w : char.ToUpper(w[0]) + w.Substring(1).ToLower()));
     }
 
     internal static bool Give(VailActor a, OrderOpt o, int drop)

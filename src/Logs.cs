@@ -81,7 +81,7 @@ internal static partial class Logs
     internal static void Reset() { _stowed = false; _dropLeft = 0; _emptySince = -1f; }
 
     // Prefix on Lift so logs taken out or picked up are handled by the stash.
-    internal static void Patch(HarmonyLib.Harmony h)
+    internal static void Patch(Harmony h)
     {
         var m = AccessTools.Method(typeof(HeldOnlyItemController), nameof(HeldOnlyItemController.Lift));
         var pre = new HarmonyMethod(typeof(Logs), nameof(LiftPrefix));

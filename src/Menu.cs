@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BepInEx.Configuration;
 using HarmonyLib;
@@ -77,8 +78,8 @@ namespace NebulaMenu
         {
             ("CHEATS", 0), ("GAMEPLAY", 5), ("HELPERS", 10), ("SYSTEM", 11),
         };
-        private System.Collections.Generic.List<ItemEntry> _filtered = new System.Collections.Generic.List<ItemEntry>();
-        private System.Collections.Generic.List<Spot> _spots;
+        private List<ItemEntry> _filtered = new List<ItemEntry>();
+        private List<Spot> _spots;
         private float _statusUntil;
         private float _savedTimeScale = 1f;
         /// <summary>
@@ -111,8 +112,8 @@ namespace NebulaMenu
         /// <summary>
         /// These pages still draw on the title screen, where there is no world.
         /// </summary>
-        private static readonly System.Collections.Generic.HashSet<string> TitlePages =
-            new System.Collections.Generic.HashSet<string> { "Save", "Performance", "Mods", "Settings" };
+        private static readonly HashSet<string> TitlePages =
+            new HashSet<string> { "Save", "Performance", "Mods", "Settings" };
 
         /// <summary>
         /// Il2CppInterop needs this pointer constructor to wrap a managed MonoBehaviour.
@@ -690,8 +691,7 @@ namespace NebulaMenu
                 {
                     if (Button(new Rect(c.x + 300, cb, 28, 26), "−", true))
                         Carry.SetPerItem(selected.Id, System.Math.Max(normal, (own > 0 ? own : perStack) - (perStack >= 50 ? 10 : 1)));
-                    var showN = new Rect(c.x + 330, cb + 4, 60, 20);
-                    GUI.Label(showN, "<b>" + (own > 0 ? own : perStack) + "</b>", _center);
+                    GUI.Label(new Rect(c.x + 330, cb + 4, 60, 20), "<b>" + (own > 0 ? own : perStack) + "</b>", _center);
                     if (Button(new Rect(c.x + 392, cb, 28, 26), "+", true))
                         Carry.SetPerItem(selected.Id, System.Math.Min(999, (own > 0 ? own : perStack) + (perStack >= 50 ? 10 : 1)));
                     GUI.Label(new Rect(c.x + 428, cb + 5, 160, 20), "normal " + normal, _small);
@@ -1182,7 +1182,7 @@ namespace NebulaMenu
                 Vector2 sz = _note.CalcSize(text);
                 Rect r = new Rect(Screen.width / 2f - sz.x / 2f - 12f, y - 26f, sz.x + 24f, 24f);
                 Round(r, new Color(0.055f, 0.063f, 0.071f, 0.82f));
-                Pill(new Rect(r.x, r.y, 3f, r.height), new Color(Accent.r, Accent.g, Accent.b, 1f));
+                Pill(new Rect(r.x, r.y, 3f, r.height), Accent);
                 GUI.Label(new Rect(r.x + 12f, r.y + 4f, sz.x + 4f, 18f), text, _note);
                 y -= 30f;
             }
@@ -1352,7 +1352,7 @@ namespace NebulaMenu
                     Round(card, Card);
                     var ic = Sons.Items.Core.ItemDatabaseManager.ItemById(id)?._uiData?._icon;
                     if (ic != null) GUI.DrawTexture(new Rect(card.x + 8, card.y + 6, 28, 28), ic, ScaleMode.ScaleToFit);
-                    GUI.Label(new Rect(card.x + 42, card.y + 12, card.width - 46, 20), id == 626 ? "Glider" : "Knight V", _label);
+                    GUI.Label(new Rect(card.x + 42, card.y + 12, card.width - 46, 20), id == Vehicles.GliderId ? "Glider" : "Knight V", _label);
                     if (Button(new Rect(card.x + 8, card.y + 38, card.width - 16, 22), "Take out", false) && _inWorld)
                         Vehicles.TakeOut(i);
                 }
@@ -1522,7 +1522,7 @@ namespace NebulaMenu
             GUI.Label(new Rect(bar.x + 14, bar.y + 12, 120, 30), $"<size=26><b>{Perf.Fps:0}</b></size> <color=#c4a8ff>FPS</color>", _label);
             float gx = bar.x + 150, gw = (bar.width - 170) / Perf.History.Length;
             // The graph is scaled to at least 60, so a low frame rate does not fill the bar.
-            float max = Mathf.Max(60f, System.Linq.Enumerable.Max(Perf.History));
+            float max = Mathf.Max(60f, Perf.History.Max());
             for (int i = 0; i < Perf.History.Length; i++)
             {
                 float h = 34f * Perf.History[i] / max;
@@ -1735,7 +1735,7 @@ namespace NebulaMenu
             Fill(new Rect(c.x + 6, top, 2, y - top), new Color(Accent.r, Accent.g, Accent.b, 0.6f));
         }
 
-        private int ChipsWrap(Rect c, ref float y, string label, System.Collections.Generic.List<string> opts)
+        private int ChipsWrap(Rect c, ref float y, string label, List<string> opts)
         {
             int picked = -1;
             GUI.Label(new Rect(c.x, y + 5, 110, 20), label, _small);
@@ -1835,12 +1835,12 @@ namespace NebulaMenu
         /// <summary>
         /// Every loaded plugin, with its config where it is a BasePlugin.
         /// </summary>
-        private static System.Collections.Generic.IEnumerable<(string guid, string name, string version, BepInEx.Configuration.ConfigFile config)> ModList()
+        private static IEnumerable<(string guid, string name, string version, ConfigFile config)> ModList()
         {
             foreach (var kv in BepInEx.Unity.IL2CPP.IL2CPPChainloader.Instance.Plugins)
             {
                 var info = kv.Value;
-                BepInEx.Configuration.ConfigFile cfg = null;
+                ConfigFile cfg = null;
                 // Only BasePlugin instances give a config here. Others are listed with config
                 // null.
                 try { if (info.Instance is BepInEx.Unity.IL2CPP.BasePlugin bp) cfg = bp.Config; } catch { }
@@ -1848,9 +1848,9 @@ namespace NebulaMenu
             }
         }
 
-        private static System.Collections.Generic.List<(string mod, BepInEx.Configuration.ConfigEntryBase entry)> AllEntries()
+        private static List<(string mod, ConfigEntryBase entry)> AllEntries()
         {
-            var all = new System.Collections.Generic.List<(string, BepInEx.Configuration.ConfigEntryBase)>();
+            var all = new List<(string, ConfigEntryBase)>();
             foreach (var (_, name, _, cfg) in ModList())
                 if (cfg != null) foreach (var kv in cfg) all.Add((name, kv.Value));
             return all;
@@ -1859,7 +1859,7 @@ namespace NebulaMenu
         private void PageMods(Rect c)
         {
             // The empty sort key puts this menu's own plugin first, and the rest go by name.
-            var mods = ModList().OrderBy(m => m.guid == "prironia.sotf.nebulamenu" ? "" : m.name).ToList();
+            var mods = ModList().OrderBy(m => m.guid == Plugin.GUID ? "" : m.name).ToList();
             float y = Header(c, "MODS", $"{mods.Count} loaded");
 
             Rect sr = new Rect(c.x, y, c.width, 28);
@@ -1879,7 +1879,7 @@ namespace NebulaMenu
                 .GroupBy(t => ((ConfigEntry<KeyCode>)t.entry).Value)
                 .Where(g => g.Count() > 1)
                 .ToList();
-            var clashSet = new System.Collections.Generic.HashSet<BepInEx.Configuration.ConfigEntryBase>(
+            var clashSet = new HashSet<ConfigEntryBase>(
                 clashes.SelectMany(g => g.Select(t => t.entry)));
 
             // Only the first three clashes get a banner, and the rest are counted below.
@@ -1946,11 +1946,11 @@ namespace NebulaMenu
                 {
                     var e = kv.Value;
                     // For this menu's own plugin, only the "Menu" section is listed here.
-                    if (chosen.guid == "prironia.sotf.nebulamenu" && e.Definition.Section != "Menu") continue;
+                    if (chosen.guid == Plugin.GUID && e.Definition.Section != "Menu") continue;
                     if (e.Definition.Section != lastSection) { lastSection = e.Definition.Section; y = Group(right, y, lastSection.ToUpperInvariant()); }
                     EntryRow(right, ref y, e.Definition.Key, e, clashSet.Contains(e));
                 }
-                if (chosen.guid == "prironia.sotf.nebulamenu")
+                if (chosen.guid == Plugin.GUID)
                 { GUI.Label(new Rect(right.x, y + 6, right.width, 20), "Everything else for Nebula Menu is on its own page.", _small); y += 28; }
                 y += 6;
                 if (Button(new Rect(right.xMax - 140, y, 140, 26), "Reset this mod", true))
@@ -1968,7 +1968,7 @@ namespace NebulaMenu
 
         /// <summary>One row of a mod's own settings, with a reset flag that only
         /// appears when the value is not its default.</summary>
-        private void EntryRow(Rect c, ref float y, string label, BepInEx.Configuration.ConfigEntryBase e, bool clash)
+        private void EntryRow(Rect c, ref float y, string label, ConfigEntryBase e, bool clash)
         {
             string d = e.Description?.Description ?? "";
             bool needRestart = d.IndexOf("restart", System.StringComparison.OrdinalIgnoreCase) >= 0
@@ -1986,11 +1986,11 @@ namespace NebulaMenu
             {
                 case ConfigEntry<bool> b: BoolRow(rc, ref y, label, b); break;
                 case ConfigEntry<KeyCode> k: KeyRow(rc, ref y, label, k); break;
-                case ConfigEntry<float> f when e.Description?.AcceptableValues is BepInEx.Configuration.AcceptableValueRange<float> r:
+                case ConfigEntry<float> f when e.Description?.AcceptableValues is AcceptableValueRange<float> r:
                     // The slider moves in 1% steps of the allowed range. For example, 0..10 gives
                     // steps of 0.1.
                     FloatRow(rc, ref y, label, f, r.MinValue, r.MaxValue, "{0:0.##}", (r.MaxValue - r.MinValue) / 100f); break;
-                case ConfigEntry<int> i when e.Description?.AcceptableValues is BepInEx.Configuration.AcceptableValueRange<int> r:
+                case ConfigEntry<int> i when e.Description?.AcceptableValues is AcceptableValueRange<int> r:
                     IntRow(rc, ref y, label, i, r.MinValue, r.MaxValue, "{0}"); break;
                 default:
                     if (e.SettingType.IsEnum)
@@ -2028,10 +2028,10 @@ namespace NebulaMenu
             }
         }
 
-        private readonly System.Collections.Generic.Dictionary<BepInEx.Configuration.ConfigEntryBase, string> _edit
-            = new System.Collections.Generic.Dictionary<BepInEx.Configuration.ConfigEntryBase, string>();
+        private readonly Dictionary<ConfigEntryBase, string> _edit
+            = new Dictionary<ConfigEntryBase, string>();
 
-        private void TextRow(Rect c, ref float y, string label, BepInEx.Configuration.ConfigEntryBase e)
+        private void TextRow(Rect c, ref float y, string label, ConfigEntryBase e)
         {
             Row(new Rect(c.x, y, c.width, 30), label, false);
             // Once something has been typed, the box keeps showing the typed text, even when it
@@ -2044,7 +2044,7 @@ namespace NebulaMenu
             {
                 _edit[e] = s2;
                 // try as we type, so mods with text values still respond live
-                try { e.BoxedValue = BepInEx.Configuration.TomlTypeConverter.ConvertToValue(s2, e.SettingType); } catch { }
+                try { e.BoxedValue = TomlTypeConverter.ConvertToValue(s2, e.SettingType); } catch { }
             }
             y += 30;
         }

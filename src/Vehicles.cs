@@ -30,7 +30,7 @@ internal static class Vehicles
     /// Holds item ids in pick-up order, so TakeOut indexes match what was stored. PickUp adds only
     /// while fewer than 4 are held. The list is written per save id as comma-separated ids.
     /// </summary>
-    internal static readonly System.Collections.Generic.List<int> Pocket = new();
+    internal static readonly List<int> Pocket = new();
     private static float _nextApply;
     /// <summary>
     /// Null means nothing has been applied yet, so switching upgrades on forces an Apply on the
@@ -164,23 +164,23 @@ internal static class Vehicles
     }
 
     // Golf cart brought to you
-    private static Sons.Gameplay.GolfCartController[] _carts;
+    private static GolfCartController[] _carts;
     /// <summary>
     /// Starting at -100 makes the first call scan. The scan then repeats at most every 15 s, so
     /// carts spawned in between are missed until the next refresh.
     /// </summary>
     private static float _cartsAt = -100f;
 
-    private static Sons.Gameplay.GolfCartController[] Carts()
+    private static GolfCartController[] Carts()
     {
         if (_carts == null || Time.time - _cartsAt > 15f)
-        { _carts = UnityEngine.Object.FindObjectsOfType<Sons.Gameplay.GolfCartController>(); _cartsAt = Time.time; }
+        { _carts = UnityEngine.Object.FindObjectsOfType<GolfCartController>(); _cartsAt = Time.time; }
         return _carts;
     }
 
-    internal static Sons.Gameplay.GolfCartController NearestCart(float within)
+    internal static GolfCartController NearestCart(float within)
     {
-        Sons.Gameplay.GolfCartController best = null;
+        GolfCartController best = null;
         float bd = within;
         var p = LocalPlayer.Transform.position;
         foreach (var c in Carts())
@@ -297,9 +297,9 @@ internal static class Vehicles
         act = null;
         try
         {
-            // The cast makes a destroyed component compare as null. While none is found, the
+            // Unity's == makes a destroyed component compare as null. While none is found, the
             // search repeats at most every 10 s and includes inactive children.
-            if ((UnityEngine.Object)_kva == null && Time.time - _kvaAt > 10f)
+            if (_kva == null && Time.time - _kvaAt > 10f)
             { _kvaAt = Time.time; _kva = LocalPlayer.Transform.GetComponentInChildren<PlayerKnightVAction>(true); }
             act = _kva;
             return act != null && act.isActiveAndEnabled && act.IsActive();
